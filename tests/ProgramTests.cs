@@ -16,16 +16,19 @@ namespace EvsaFen.Tests
     public class ProgramTests : IDisposable
     {
         static readonly Func<string, TimeSpan, string, bool, bool, long> Walk =
-            (Func<string, TimeSpan, string, bool, bool, long>)Delegate.CreateDelegate(
-                typeof(Func<string, TimeSpan, string, bool, bool, long>),
-                typeof(Program).GetMethod("Walk", BindingFlags.NonPublic | BindingFlags.Static));
+            Private<Func<string, TimeSpan, string, bool, bool, long>>("Walk");
         static readonly Action<string, string, int, bool> RunExe =
-            (Action<string, string, int, bool>)Delegate.CreateDelegate(
-                typeof(Action<string, string, int, bool>),
-                typeof(Program).GetMethod("RunExe", BindingFlags.NonPublic | BindingFlags.Static));
+            Private<Action<string, string, int, bool>>("RunExe");
         static readonly TimeSpan TwoDays = TimeSpan.FromHours(48);
+        static readonly TimeSpan Old = TimeSpan.FromDays(3), Young = TimeSpan.FromHours(1);
 
-        [DllImport("libc", SetLastError = true)]
+        static T Private<T>(string name) where T : Delegate
+        {
+            return (T)Delegate.CreateDelegate(typeof(T),
+                typeof(Program).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static));
+        }
+
+        [DllImport("libc")]
         static extern int symlink(string target, string link);
 
         readonly string root = Path.Combine(Path.GetTempPath(), "cleaner-test-" + Guid.NewGuid().ToString("N"));
@@ -52,8 +55,6 @@ namespace EvsaFen.Tests
             return path;
         }
 
-        static readonly TimeSpan Old = TimeSpan.FromDays(3), Young = TimeSpan.FromHours(1);
-
         [Fact]
         public void Text_EachLanguageGetsItsOwnColumn_UnknownKeyComesBackUnchanged()
         {
@@ -78,8 +79,8 @@ namespace EvsaFen.Tests
         public void Scan_CountsOldFilesAtEveryDepth_NotYoungOnes()
         {
             MakeFile("old.tmp", 100, Old);
-            MakeFile(@"a/b/old.tmp", 200, Old);
-            MakeFile(@"a/young.tmp", 50, Young);
+            MakeFile("a/b/old.tmp", 200, Old);
+            MakeFile("a/young.tmp", 50, Young);
 
             Assert.Equal(300, Walk(root, TwoDays, "*", false, false));
             Assert.Equal(3, Directory.GetFiles(root, "*", SearchOption.AllDirectories).Length);
@@ -90,7 +91,7 @@ namespace EvsaFen.Tests
         {
             MakeFile("thumbcache_96.db", 10, Old);
             MakeFile("iconcache_96.db", 20, Old);
-            MakeFile(@"sub/thumbcache_256.db", 40, Old);
+            MakeFile("sub/thumbcache_256.db", 40, Old);
 
             Assert.Equal(10, Walk(root, TimeSpan.Zero, "thumbcache_*.db", false, false));
         }
@@ -104,20 +105,20 @@ namespace EvsaFen.Tests
         [Fact]
         public void Scan_NeverFollowsALinkedFileOrFolder()
         {
-            var target = MakeFile(@"elsewhere/big.bin", 1000, Old);
-            MakeFile(@"walked/own.tmp", 5, Old);
-            Assert.Equal(0, symlink(target, Path.Combine(root, @"walked/file-link")));
-            Assert.Equal(0, symlink(Path.Combine(root, "elsewhere"), Path.Combine(root, @"walked/folder-link")));
+            var target = MakeFile("elsewhere/big.bin", 1000, Old);
+            MakeFile("walked/own.tmp", 5, Old);
+            Assert.Equal(0, symlink(target, Path.Combine(root, "walked/file-link")));
+            Assert.Equal(0, symlink(Path.Combine(root, "elsewhere"), Path.Combine(root, "walked/folder-link")));
 
             Assert.Equal(5, Walk(Path.Combine(root, "walked"), TimeSpan.Zero, "*", false, false));
-            Assert.Equal(0, Walk(Path.Combine(root, @"walked/folder-link"), TimeSpan.Zero, "*", false, false));
+            Assert.Equal(0, Walk(Path.Combine(root, "walked/folder-link"), TimeSpan.Zero, "*", false, false));
         }
 
         [Fact]
         public void DryClean_DeletesNothing_AndLogsEachFileItWouldDelete()
         {
             var top = MakeFile("old.tmp", 100, Old);
-            var deep = MakeFile(@"a/b/old.tmp", 200, Old);
+            var deep = MakeFile("a/b/old.tmp", 200, Old);
 
             Walk(root, TimeSpan.Zero, "*", true, true);
 
@@ -140,9 +141,9 @@ namespace EvsaFen.Tests
         public void RealClean_DeletesOldFiles_RemovesEmptiedFolders_KeepsYoungFilesAndTheStartFolder()
         {
             MakeFile("old.tmp", 100, Old);
-            MakeFile(@"a/b/old.tmp", 200, Old);
-            var young = MakeFile(@"keep/young.tmp", 50, Young);
-            MakeFile(@"keep/old.tmp", 25, Old);
+            MakeFile("a/b/old.tmp", 200, Old);
+            var young = MakeFile("keep/young.tmp", 50, Young);
+            MakeFile("keep/old.tmp", 25, Old);
 
             Assert.Equal(325, Walk(root, TwoDays, "*", true, false));
 
