@@ -235,11 +235,11 @@ namespace EvsaFen
             if (dry) { Log.Add("would run " + exe + " " + args); return; }
             try
             {
-                var p = Process.Start(new ProcessStartInfo(exe, args) {
-                    CreateNoWindow = true, UseShellExecute = false, WindowStyle = ProcessWindowStyle.Hidden });
-                // The timeout is given in minutes; on timeout the process is not stopped, only a
-                // log line is added, so it keeps running on its own.
-                if (!p.WaitForExit(timeoutMin * 60000)) Log.Add("timeout: " + exe);
+                using (var p = Process.Start(new ProcessStartInfo(exe, args) {
+                    CreateNoWindow = true, UseShellExecute = false, WindowStyle = ProcessWindowStyle.Hidden }))
+                    // The timeout is given in minutes; on timeout the process is not stopped, only a
+                    // log line is added, so it keeps running on its own.
+                    if (!p.WaitForExit(timeoutMin * 60000)) Log.Add("timeout: " + exe);
             } catch (Exception ex) { Log.Add("run failed " + exe + ": " + ex.Message); }
         }
 
