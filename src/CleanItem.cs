@@ -3,16 +3,7 @@
  * from the delegates assigned to it.
  */
 using System;
-using System.ServiceProcess;
-using System.Security.Cryptography;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Interop;
-using System.Windows.Markup;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
-using Microsoft.Win32;
 namespace EvsaFen
 {
     internal class CleanItem

@@ -18,7 +18,6 @@ using System.ServiceProcess;
 using System.Text;
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Threading;
 
 namespace EvsaFen
 {

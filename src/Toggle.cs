@@ -4,14 +4,10 @@
  * the look without raising Changed.
  */
 using System;
-using System.ServiceProcess;
-using System.Security.Principal;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 using System.Windows.Shapes;
-using System.Windows.Threading;
 
 namespace EvsaFen
 {
