@@ -287,9 +287,9 @@ namespace EvsaFen
             return SHQueryRecycleBin(null, ref q) == 0 ? q.i64Size : 0;
         }
 
-        static System.Windows.Media.Color C(int r, int g, int b)
+        static Color C(int r, int g, int b)
         {
-            return System.Windows.Media.Color.FromRgb((byte)r, (byte)g, (byte)b);
+            return Color.FromRgb((byte)r, (byte)g, (byte)b);
         }
 
         /// <summary>
