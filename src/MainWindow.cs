@@ -232,13 +232,11 @@ namespace EvsaFen
         void SetFonts()
         {
             var te = Program.Lang == "te";          // only Telugu ever sees these families
-            var head = te ? headFont : Nirmala;
+            var headFace = te ? headFont : Nirmala;
             FontFamily = te ? bodyFont : Nirmala;   // window default → every list label
-            // this.head is needed here because the local variable head hides the field of the same
-            // name.
-            foreach (var t in new[] { this.head, mainBtnText, ghostBtnText, titleTb, whatTb, moreTb })
+            foreach (var t in new[] { head, mainBtnText, ghostBtnText, titleTb, whatTb, moreTb })
             {
-                t.FontFamily = head;
+                t.FontFamily = headFace;
                 t.FontWeight = te ? FontWeights.Normal : FontWeights.Bold;   // faux bold is ugly
             }
             foreach (var t in names.Values)
@@ -246,7 +244,7 @@ namespace EvsaFen
                 // Telugu names get size 17.5 instead of 16. The size is set here rather than in
                 // BuildRow so that a language switch can change it in either direction.
                 t.FontSize = te ? 17.5 : 16;
-                t.FontFamily = head;
+                t.FontFamily = headFace;
                 t.FontWeight = te ? FontWeights.Normal : FontWeights.SemiBold;
             }
         }
