@@ -319,11 +319,11 @@ namespace EvsaFen
                 // The code is copied into a local inside the loop so each click handler captures
                 // its own value instead of the shared loop counter.
                 var code = Program.Langs[i];
-                var miL = new MenuItem { Header = Program.LangNames[i] };
+                var menuItem = new MenuItem { Header = Program.LangNames[i] };
                 // Choosing a language rewrites all text and fonts in place, and leaves item sizes
                 // and scan state as they were.
-                miL.Click += delegate { Program.Lang = code; ApplyText(); };
-                menu.Items.Add(miL);
+                menuItem.Click += delegate { Program.Lang = code; ApplyText(); };
+                menu.Items.Add(menuItem);
             }
             // Busy disables the chip during scan and clean, so the menu cannot open then. The menu
             // is placed under the chip each time it opens.
