@@ -298,7 +298,7 @@ namespace EvsaFen
         /// </summary>
         public static List<CleanItem> Items()
         {
-            string doCache = Path.Combine(WinDir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache");
+            string deliveryCache = Path.Combine(WinDir, @"ServiceProfiles\NetworkService\AppData\Local\Microsoft\Windows\DeliveryOptimization\Cache");
             string wu = Path.Combine(WinDir, @"SoftwareDistribution\Download");
             string winTemp = Path.Combine(WinDir, "Temp");
             string thumbs = Path.Combine(LocalApp, @"Microsoft\Windows\Explorer");
@@ -313,7 +313,7 @@ namespace EvsaFen
                                    // Browser cache files are removed regardless of age.
                                    foreach (string d in BrowserCacheDirs()) Empty(d, TimeSpan.Zero, dry); } },
                 new CleanItem { Key="wu", Glyph="\uE895", Tint=C(22,163,74), DefaultOn=true,
-                    Measure=() => Size(wu) + Size(doCache),
+                    Measure=() => Size(wu) + Size(deliveryCache),
                     Clean=dry => { if (!dry) Services("stop", "wuauserv", "bits");
                                    Empty(wu, TimeSpan.Zero, dry);
                                    if (!dry) Services("start", "wuauserv", "bits");
